@@ -1,0 +1,7 @@
+namespace SyteNix;
+
+/// <summary>
+/// Basic class to define resource constants.
+/// </summary>
+public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+{}
