@@ -9,7 +9,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Devices.Sensors;
-using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
 
 namespace SyteNix;

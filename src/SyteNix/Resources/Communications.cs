@@ -1,7 +1,3 @@
-using Android.OS;
-using Android.Speech.Tts;
-using Android.Util;
-using Android.Views.TextClassifiers;
 using Microsoft.Extensions.Configuration.UserSecrets;
 using Newtonsoft.Json;
 using RestSharp;

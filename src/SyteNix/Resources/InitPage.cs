@@ -4,8 +4,6 @@ using System.Net.Http.Json;
 using Android.Content;
 using Android.Preferences;
 using System;
-using Android.Icu.Text;
-using Android.Provider;
 
 namespace SyteNix;
 
