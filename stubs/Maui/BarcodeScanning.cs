@@ -24,9 +24,10 @@ public class CameraView : Element
 	// A QR code shown to the camera
 	internal bool Detect(string value)
 	{
-		if (CameraEnabled)
+		var enabled = CameraEnabled;
+		if (enabled)
 			OnDetectionFinished?.Invoke(this, new OnDetectionFinishedEventArg { BarcodeResults = [new BarcodeResult { DisplayValue = value }] });
-		return CameraEnabled;
+		return enabled;
 	}
 }
 

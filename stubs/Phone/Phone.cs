@@ -98,6 +98,10 @@ public class Phone
 
 	public static void Main()
 	{
+		// The ObvaRex API stand-in on this machine, and the app's settings pointed at it
+		using var api = new ObvaRex.ObvaRexApi();
+		Environment.SetEnvironmentVariable("OBVAREX_ACCESS_API", api.Url);
+		Environment.SetEnvironmentVariable("OBVAREX_MEMBER_API", api.Url);
 		var phone = new Phone();
 		Console.Write(phone.Start());
 		for (string line; (line = Console.ReadLine()) != null;)

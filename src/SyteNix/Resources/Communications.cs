@@ -10,12 +10,15 @@ namespace SyteNix;
 
 public static class Communications
 {
+	// The ObvaRex API's addresses: settings, else the facility's servers
+	static string AccessApi => Environment.GetEnvironmentVariable("OBVAREX_ACCESS_API") ?? "https://api.obvarex.example:8073";
+	static string MemberApi => Environment.GetEnvironmentVariable("OBVAREX_MEMBER_API") ?? "https://mfapi.obvarex.example";
 
 	public static KeyValuePair<bool, string> SendEvent(NewAccessEvent newevent)
 	{
 		var results = new KeyValuePair<bool, string>(false, "Problem at contacting the server, please check the Internet connection");
 		var client = new RestClient();
-		var request = new RestRequest("https://api.obvarex.example:8073/api/syrifen/NewAccessFullRequest", Method.Post);
+		var request = new RestRequest(AccessApi + "/api/syrifen/NewAccessFullRequest", Method.Post);
 		request.AddHeader("Content-Type", "application/json");
 		request.AddHeader("token", "YOUR_ACCESS_EVENT_TOKEN");
 		var body = JsonConvert.SerializeObject(newevent);
@@ -38,7 +41,7 @@ public static class Communications
 	{
 		var results = new KeyValuePair<bool, string>(false, "Problem at contacting the server, please check the Internet connection");
 		var client = new RestClient();
-		var request = new RestRequest("https://mfapi.obvarex.example/api/syrifen/BindAppIdtoMember?member=" + member + "&appid=" + appId + "&app=SyriFen", Method.Get);
+		var request = new RestRequest(MemberApi + "/api/syrifen/BindAppIdtoMember?member=" + member + "&appid=" + appId + "&app=SyriFen", Method.Get);
 		request.AddHeader("token", "YOUR_MEMBER_API_TOKEN");
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)
@@ -58,7 +61,7 @@ public static class Communications
 	{
 		var results = new KeyValuePair<bool, string>(false, "Problem at contacting the server, please check the Internet connection");
 		var client = new RestClient();
-		var request = new RestRequest("https://mfapi.obvarex.example/api/syrifen/UpdateNumberForAppId?member=" + membernumber + "&appid=" + appId + "&tile=" + tile + "&app=SyriFen", Method.Get);
+		var request = new RestRequest(MemberApi + "/api/syrifen/UpdateNumberForAppId?member=" + membernumber + "&appid=" + appId + "&tile=" + tile + "&app=SyriFen", Method.Get);
 		request.AddHeader("token", "YOUR_MEMBER_API_TOKEN");
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)
@@ -75,7 +78,7 @@ public static class Communications
 	{
 		var results = new KeyValuePair<bool, string>(false, "Problem at contacting the server, please check the Internet connection");
 		var client = new RestClient();
-		var request = new RestRequest($"https://mfapi.obvarex.example/api/syrifen/UpdateAppIdForNumber?member={membernumber}&appid={appId}&app=SyriFen&tile={tile}", Method.Get);
+		var request = new RestRequest($"{MemberApi}/api/syrifen/UpdateAppIdForNumber?member={membernumber}&appid={appId}&app=SyriFen&tile={tile}", Method.Get);
 		request.AddHeader("token", "YOUR_MEMBER_API_TOKEN");
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)

@@ -121,7 +121,7 @@ public partial class MainPage : ContentPage
         }
         var AccessID = tagInfo.Records[0].Message;
 
-        var access = DoCommunications(AccessID);
+        var access = await DoCommunications(AccessID);
 
         MainThread.BeginInvokeOnMainThread(async () =>
         {
@@ -129,9 +129,9 @@ public partial class MainPage : ContentPage
         });
     }
 
-    private KeyValuePair<bool, string> DoCommunications(string tile)
+    private async Task<KeyValuePair<bool, string>> DoCommunications(string tile)
     {
-        var (Lat, Long) = (-1, -11);
+        var (Lat, Long) = await GetGeoLocation();
         var newAccessEvent = new NewAccessEvent
         {
             Tag = tile, 
