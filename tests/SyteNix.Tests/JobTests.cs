@@ -165,4 +165,16 @@ public sealed class JobTests : IDisposable
 		phone.Run("scan OBX-DOOR-MAIN");
 		Assert.Equal(("Success", "Welcome Member00056"), (Text("resultlabel"), Text("messagelabel")));
 	}
+
+	[Fact]
+	public void InitPageCarriesOverTheOlderVersionsNumberAndAppId()
+	{
+		phone.Run("legacy membershipNumber Member00056");
+		phone.Run("legacy uniqueAppIdentifier app-id-of-an-older-phone");
+		phone.Run("restart");
+		Assert.Equal("Member00056", Text("membernumber"));
+		phone.Run("type membername Bea");
+		Assert.Contains("ALERT Success:", phone.Run("tap savebtn"));
+		Assert.Equal("app-id-of-an-older-phone", Preferences.Get("appID", ""));
+	}
 }

@@ -33,6 +33,7 @@ public partial class InitPage : ContentPage
                     var legacyPrefs = context.GetSharedPreferences("legacy_prefs", FileCreationMode.Private);
                     legacyNum = legacyPrefs.GetString("membershipNumber", string.Empty) ?? string.Empty;
                 }
+                membershipNumber = legacyNum;
 
                 if (string.IsNullOrWhiteSpace(uniqueAppIdentifierPref))
                 {
@@ -47,6 +48,8 @@ public partial class InitPage : ContentPage
             }
             catch { }
         }
+        _appID = uniqueAppIdentifierPref;
+        membernumber.Text = membershipNumber;
     }
 
 	private void savebtn_Clicked(object sender, EventArgs e)
