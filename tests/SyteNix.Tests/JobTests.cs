@@ -31,6 +31,14 @@ public sealed class JobTests : IDisposable
 		return phone.Run("tap savebtn");
 	}
 
+	// From MainPage, with the phone at 51.5, -0.12
+	void ScanTheMainDoorWithALocation()
+	{
+		phone.Run("gps 51.5 -0.12");
+		phone.Run("tap QRBtn");
+		phone.Run("scan OBX-DOOR-MAIN");
+	}
+
 	[Fact]
 	public void StartOpensInitPageOnANewPhoneAndMainPageOnceRegistered()
 	{
@@ -68,9 +76,7 @@ public sealed class JobTests : IDisposable
 	public void QrAccessSendsTheTileAndThePhonesLocation()
 	{
 		Register("Ann", "Member00012");
-		phone.Run("gps 51.5 -0.12");
-		phone.Run("tap QRBtn");
-		phone.Run("scan OBX-DOOR-MAIN");
+		ScanTheMainDoorWithALocation();
 		Assert.IsType<ResultPage>(phone.Top);
 		Assert.Equal(("Success", "Welcome Member00012"), (Text("resultlabel"), Text("messagelabel")));
 		Assert.Equal(new AccessEvent("OBX-DOOR-MAIN", "Member00012", Preferences.Get("appID", ""), "GymEtc", 51.5, -0.12), api.Log.Single());
@@ -125,9 +131,7 @@ public sealed class JobTests : IDisposable
 		phone.Run("tap backlink");
 		Assert.Equal("Member00034", Text("memberlabel"));
 
-		phone.Run("gps 51.5 -0.12");
-		phone.Run("tap QRBtn");
-		phone.Run("scan OBX-DOOR-MAIN");
+		ScanTheMainDoorWithALocation();
 		Assert.Equal(("Success", appId), (Text("resultlabel"), api.Log.Single().AppId));
 	}
 
@@ -160,9 +164,7 @@ public sealed class JobTests : IDisposable
 		Assert.Equal("Member00056", Preferences.Get("membernumber", ""));
 
 		phone.Run("tap backlink");
-		phone.Run("gps 51.5 -0.12");
-		phone.Run("tap QRBtn");
-		phone.Run("scan OBX-DOOR-MAIN");
+		ScanTheMainDoorWithALocation();
 		Assert.Equal(("Success", "Welcome Member00056"), (Text("resultlabel"), Text("messagelabel")));
 	}
 
