@@ -20,6 +20,7 @@ public partial class ResultPage : ContentPage
 			await Navigation.PopAsync();
 			await Navigation.PopAsync();
 		}
-		else await Navigation.PushAsync(new MainPage());
+		// A new main page in place of the pages under it
+		else Application.Current.MainPage = new NavigationPage(new MainPage());
 	}
 }

@@ -197,6 +197,9 @@ public partial class Scanner : ContentPage
 	{
         MainThread.BeginInvokeOnMainThread(async () =>
         {
+            // Detections queued before the first one disabled the camera: that code is already sent
+            if (!cameraBarcodeReaderView.CameraEnabled)
+                return;
             if (e.BarcodeResults.Count > 0)
             {
                 var value = e.BarcodeResults.FirstOrDefault();

@@ -94,6 +94,7 @@ public class NavigationPage : Page, INavigation
 	readonly List<Page> _stack = new();
 	public NavigationPage(Page root) => _stack.Add(root);
 	public Page CurrentPage => _stack[^1];
+	public IReadOnlyList<Page> NavigationStack => _stack;
 
 	public Task PushAsync(Page page)
 	{

@@ -1,3 +1,4 @@
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using ObvaRex;
 using Xunit;
@@ -82,7 +83,7 @@ public sealed class JobTests : IDisposable
 		Assert.Equal(new AccessEvent("OBX-DOOR-MAIN", "Member00012", Preferences.Get("appID", ""), "GymEtc", 51.5, -0.12), api.Log.Single());
 
 		phone.Run("tap backlink");
-		Assert.IsType<MainPage>(phone.Top);
+		Assert.IsType<MainPage>(Assert.Single(((NavigationPage)phone.Top.Navigation).NavigationStack));
 		phone.Run("tap QRBtn");
 		phone.Run("scan OBX-UNKNOWN");
 		Assert.Equal(("Failed", "Tile not recognised"), (Text("resultlabel"), Text("messagelabel")));
@@ -102,6 +103,9 @@ public sealed class JobTests : IDisposable
 	public void NfcAccessSendsTheTagAndThePhonesLocation()
 	{
 		Register("Ann", "Member00012");
+		// A second main page, from the updater form's back link: still one request a tag
+		phone.Run("tap editMember");
+		phone.Run("tap backlink");
 		phone.Run("gps 51.5 -0.12");
 		phone.Run("tap NFCBtn");
 		phone.Run("nfc OBX-DOOR-GYM");
@@ -110,12 +114,14 @@ public sealed class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void NfcAccessWithAnEmptyTagSaysSo()
+	public void NfcAccessWithAnEmptyTagSaysSoAndTheNextTagIsRead()
 	{
 		Register("Ann", "Member00012");
 		phone.Run("tap NFCBtn");
 		Assert.Contains("ALERT NFC Tag Empty:", phone.Run("nfc"));
 		Assert.IsType<MainPage>(phone.Top);
+		phone.Run("nfc OBX-DOOR-GYM");
+		Assert.IsType<ResultPage>(phone.Top);
 	}
 
 	[Fact]

@@ -9,6 +9,7 @@ namespace SyteNix;
 public partial class MainPage : ContentPage
 {
     private CancellationTokenSource _cancelTokenSource;
+    private static MainPage _listeningPage;
     private string _membername { get; set; }
     private string _membernumber { get; set; }
 
@@ -103,7 +104,6 @@ public partial class MainPage : ContentPage
     private async void Current_OnMessageReceived(Plugin.NFC.ITagInfo tagInfo)
     {
         nfcmessage.Text = "Getting access...";
-        UnsubscribeEvents();
         if (tagInfo == null)
         {
             await DisplayAlert("NFC Tag Not Found", "Please try again", "OK");
@@ -119,6 +119,7 @@ public partial class MainPage : ContentPage
             await DisplayAlert("NFC Tag Not Supported", "ObvaRex not recognised, if the issue persist please seek assistance or use QR code scanning", "OK");
             return;
         }
+        UnsubscribeEvents();
         var AccessID = tagInfo.Records[0].Message;
 
         var access = await DoCommunications(AccessID);
@@ -163,7 +164,19 @@ public partial class MainPage : ContentPage
             return (0.0, 0.0);
         }
         
-        var location = await Geolocation.Default.GetLocationAsync(request, _cancelTokenSource.Token);
+        Location location;
+        try
+        {
+            location = await Geolocation.Default.GetLocationAsync(request, _cancelTokenSource.Token);
+        }
+        catch (Exception)
+        {
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                await DisplayAlert("Location Services Disabled", "Could not get the geolocation parameters, please check the location services are enabled in Settings", "OK");
+            });
+            return (0.0, 0.0);
+        }
 
         if (location == null || location.IsFromMockProvider)
         {
@@ -179,6 +192,9 @@ public partial class MainPage : ContentPage
 
     private void SubscribeEvents()
     {
+        // Only the newest main page listens: the one that it replaces stops
+        _listeningPage?.UnsubscribeEvents();
+        _listeningPage = this;
         Plugin.NFC.CrossNFC.Current.OnMessageReceived += Current_OnMessageReceived;
         if (Device.RuntimePlatform == Device.iOS)
         {
