@@ -26,10 +26,10 @@ public static class Communications
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)
 		{
-			var num = response.Content;
-			if (num != null)
+			var content = response.Content;
+			if (content != null)
 			{
-				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(num);
+				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(content);
 			}
 		}
 
@@ -46,10 +46,10 @@ public static class Communications
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)
 		{
-			var num = response.Content;
-			if (num != null)
+			var content = response.Content;
+			if (content != null)
 			{
-				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(num);
+				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(content);
 			}
 		}
 
@@ -66,10 +66,10 @@ public static class Communications
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)
 		{
-			var num = response.Content;
-			if (num != null)
+			var content = response.Content;
+			if (content != null)
 			{
-				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(num);
+				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(content);
 			}
 		}
 		return results;
@@ -83,10 +83,10 @@ public static class Communications
 		var response = client.Execute(request);
 		if (response.StatusCode == HttpStatusCode.OK)
 		{
-			var num = response.Content;
-			if (num != null)
+			var content = response.Content;
+			if (content != null)
 			{
-				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(num);
+				results = JsonConvert.DeserializeObject<KeyValuePair<bool, string>>(content);
 			}
 		}
 		return results;
